@@ -545,7 +545,7 @@ namespace WebGateTool
                 PropertyName = "AddBasicAuthHeader",
                 Name = "ABAH",
                 Type = DataFieldType.AddBasicAuthHeaderModes,
-                Example = "/AddBasicAuthHeader=Y"
+                Example = "/AddBasicAuthHeader=Once"
             },
             new InputParam
             {

@@ -93,7 +93,7 @@ namespace WebGateTool
         /// <param name="valueKind"></param>
         public static void SetValue(string path, string key, object value, RegistryValueKind valueKind)
         {
-            string strBaseRegKey = Path.Combine(Registry.CurrentUser.Name, path);
+            string strBaseRegKey = Registry.CurrentUser.Name + "\\" + path;
             Registry.SetValue(strBaseRegKey, key, value, valueKind);
         }
 
