@@ -31,6 +31,7 @@ namespace WebGateTool
                 {
                     ConsoleManager.Show();
                     InputParam.GetHelpStrings().ForEach(x => Console.WriteLine(x));
+                    this.Shutdown();
                     return;
                 }
             }
@@ -54,6 +55,7 @@ namespace WebGateTool
                 {
                     Console.WriteLine(ex.Message);
                 }
+                this.Shutdown();
                 return;
             }
 

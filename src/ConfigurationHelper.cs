@@ -310,7 +310,7 @@ namespace WebGateTool
         }
 
         /// <summary>
-        /// Parses the SslType element and returns the appropriate security protocols. Returns the last known default if not set.
+        /// Parses the SslType element and returns the appropriate security protocols. Returns the system default if not set.
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
@@ -323,7 +323,7 @@ namespace WebGateTool
             {
                 return value;
             }
-            return SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+            return SecurityProtocolType.SystemDefault;
         }
     }
 }

@@ -30,12 +30,13 @@ namespace WebGateTool
         }
 
         /// <summary>
-        /// Shows the settings grid of the box whose Name matches, and ignores any other name.
-        /// Unlike the unchecked handler, this one leaves WasModified alone.
+        /// Shows the settings grid of the box whose Name matches, and ignores any other name. Like
+        /// the unchecked handler, it marks the data modified for every box.
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             CheckBox checkBox = (CheckBox)sender;
+            m_data.WasModified = true;
             string name;
             if ((name = checkBox.Name) != null)
             {
@@ -108,8 +109,8 @@ namespace WebGateTool
 
         /// <summary>
         /// Opens the certificate picker for the current user. A null result still marks the data
-        /// modified and is returned. The caller's stored certificate is then replaced by null,
-        /// while the text block keeps its previous text.
+        /// modified and is returned. The caller then keeps its stored certificate, as the text
+        /// block keeps its previous text.
         /// </summary>
         private System.Security.Cryptography.X509Certificates.X509Certificate PerformSelectCertificate(TextBlock tbForResult)
         {
@@ -125,17 +126,17 @@ namespace WebGateTool
 
         private void SelectNotSpecifyCertificate(object sender, RoutedEventArgs e)
         {
-            m_data.CertificateForNotspecifyMode = PerformSelectCertificate(this.tbNotSpecify);
+            m_data.CertificateForNotspecifyMode = PerformSelectCertificate(this.tbNotSpecify) ?? m_data.CertificateForNotspecifyMode;
         }
 
         private void SelectInteractiveCertificate(object sender, RoutedEventArgs e)
         {
-            m_data.CertificateForInteractiveMode = PerformSelectCertificate(this.tbInteractive);
+            m_data.CertificateForInteractiveMode = PerformSelectCertificate(this.tbInteractive) ?? m_data.CertificateForInteractiveMode;
         }
 
         private void SelectNotInteractiveCertificate(object sender, RoutedEventArgs e)
         {
-            m_data.CertificateForNoninteractiveMode = PerformSelectCertificate(this.tbNonInteractive);
+            m_data.CertificateForNoninteractiveMode = PerformSelectCertificate(this.tbNonInteractive) ?? m_data.CertificateForNoninteractiveMode;
         }
 
         public string Header

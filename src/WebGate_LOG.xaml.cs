@@ -74,11 +74,13 @@ namespace WebGateTool
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            folderBrowserDialog.SelectedPath = this.WebGateLogPath.Text;
-            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                this.WebGateLogPath.Text = folderBrowserDialog.SelectedPath;
+                folderBrowserDialog.SelectedPath = this.WebGateLogPath.Text;
+                if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    this.WebGateLogPath.Text = folderBrowserDialog.SelectedPath;
+                }
             }
         }
 

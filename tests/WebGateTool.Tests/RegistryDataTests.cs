@@ -90,6 +90,8 @@ namespace WebGateTool.Tests
         [Fact]
         public void SslTypeIsSavedWhereTheClientReadsIt()
         {
+            Assert.Equal(SecurityProtocolType.SystemDefault, new ConfigurationHelper().LoadSecurityNetworkProtocolType(RegistryCollection.TestKey));
+
             RegistryData data = RegistryCollection.LoadNew();
             data.SslType = QcchSslTypes.Tls;
             data.SaveData();
