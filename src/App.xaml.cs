@@ -221,7 +221,7 @@ namespace WebGateTool
                           "N".Equals(Value, StringComparison.InvariantCultureIgnoreCase)))
                     {
                         throw new Exception(string.Format("The value of parameter \"{0}\" must be \"{1}\" or \"{2}\".\n{3}",
-                            new object[] { PropertyName, "Y", "N", GetHelpString(this) }));
+                            PropertyName, "Y", "N", GetHelpString(this)));
                     }
                     break;
                 case DataFieldType.String:

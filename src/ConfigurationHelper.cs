@@ -258,7 +258,7 @@ namespace WebGateTool
             }
             newByte[endIndex] = aByte[endIndex];
 
-            return System.Text.Encoding.Default.GetString(newByte); ;
+            return System.Text.Encoding.Default.GetString(newByte);
         }
 
         /// <summary>

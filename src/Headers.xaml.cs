@@ -34,7 +34,7 @@ namespace WebGateTool {
         {
             if (cbAddBasicAuthHeader.IsChecked != null)
             {
-                m_data.AddBasicAuthHeader = (AddBasicAuthHeaderModes)(cbAddBasicAuthHeader.IsChecked.Value ? 1 : 0);
+                m_data.AddBasicAuthHeader = cbAddBasicAuthHeader.IsChecked.Value ? AddBasicAuthHeaderModes.Once : AddBasicAuthHeaderModes.DoNotAdd;
                 m_data.ForceAddBasicAuthHeader = rbG1Add.IsChecked ?? false;
             }
         }

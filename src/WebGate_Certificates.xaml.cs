@@ -157,8 +157,7 @@ namespace WebGateTool
             {
                 cb.IsChecked = false;
             }
-            bool? isChecked = cb.IsChecked;
-            return isChecked.GetValueOrDefault(false) && isChecked != null;
+            return cb.IsChecked ?? false;
         }
 
         /// <summary>
@@ -180,7 +179,7 @@ namespace WebGateTool
         {
             if (cert != null)
             {
-                cb.IsChecked = new bool?(useFlag);
+                cb.IsChecked = useFlag;
                 tb.Text = GetDataFromCert(cert);
                 return;
             }

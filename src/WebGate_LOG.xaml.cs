@@ -66,7 +66,7 @@ namespace WebGateTool
         public void LoadFromRegistry()
         {
             this.WebGateLogPath.Text = m_data.LogPath;
-            this.WriteWebClietLog.IsChecked = new bool?(m_data.MakeLog);
+            this.WriteWebClietLog.IsChecked = m_data.MakeLog;
         }
 
         /// <summary>

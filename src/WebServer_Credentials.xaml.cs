@@ -52,7 +52,7 @@ namespace WebGateTool
             this.WebServerUserName.Text = m_data.IISUserName;
             this.WebServerPassword.Password = m_data.IISPassword;
             this.WebServerDomain.Text = m_data.IISUserDomain;
-            this.WebServerAlwaysAskCreds.IsChecked = new bool?(m_data.IISAlwaysAskCreds);
+            this.WebServerAlwaysAskCreds.IsChecked = m_data.IISAlwaysAskCreds;
         }
 
         private void WebServerAlwaysAskCreds_Unchecked(object sender, RoutedEventArgs e)
