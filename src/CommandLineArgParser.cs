@@ -36,16 +36,12 @@ namespace WebGateTool {
 
     private static string PerformExtractParamName(string inputArg)
     {
-        var regExpr = m_extractParamNameRgx;
-        var mathch = regExpr.Match(inputArg);
-        return mathch.Value;
+        return m_extractParamNameRgx.Match(inputArg).Value;
     }
 
     private static string PerformExtractParamValue(string inputArg)
     {
-        var regExpr = m_extractParamValueRgx;
-        var mathch = regExpr.Match(inputArg);
-        return mathch.Value;
+        return m_extractParamValueRgx.Match(inputArg).Value;
     }
   }
 }
