@@ -295,8 +295,8 @@ namespace WebGateTool
             // WebGate stores them in registry as binary values, but in fact they are ASCII strings (separatated by a space char)
             string strSerialNumber = ByteArrayReversedToString(baSerialNumber);
 
-            var CertificateCollection = CertLib.FindCertificatesBySerialNumber(strSerialNumber, false);
-            return CertificateCollection.Count > 0 ? CertificateCollection[0] : null;
+            var certificateCollection = CertLib.FindCertificatesBySerialNumber(strSerialNumber, false);
+            return certificateCollection.Count > 0 ? certificateCollection[0] : null;
         }
 
         /// <summary>
@@ -318,8 +318,8 @@ namespace WebGateTool
         {
             string settingsPath = Path.Combine(path, QCCH_SETTINGS_SUBPATH);
             SecurityProtocolType value;
-            var SslType = ConfigurationHelper.GetRegStrValue(settingsPath, SSL_TYPE);
-            if (Enum.TryParse(SslType, true, out value))
+            var sslType = ConfigurationHelper.GetRegStrValue(settingsPath, SSL_TYPE);
+            if (Enum.TryParse(sslType, true, out value))
             {
                 return value;
             }

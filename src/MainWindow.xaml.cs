@@ -9,7 +9,7 @@ namespace WebGateTool {
   /// Interaction logic for MainWindow.xaml
   /// </summary>
   public partial class MainWindow : Window {
-    private List<IRegUIControl> m_regUiControlses;
+    private List<IRegUIControl> m_regUiControls;
     private RegistryData m_data;
 
     public RegistryData Data {
@@ -20,7 +20,7 @@ namespace WebGateTool {
 
     public MainWindow(RegistryData data) {
       InitializeComponent();
-      m_regUiControlses = new List<IRegUIControl>();
+      m_regUiControls = new List<IRegUIControl>();
 
       m_data = data;
 
@@ -43,11 +43,11 @@ namespace WebGateTool {
       DoLoadForEach();
     }
     
-    private void MakeLinking(IRegUIControl control, GroupBox parrent, TabItem parrentTab) {
-      m_regUiControlses.Add(control);
-      parrent.Content = control;
-      parrent.Header = control.Header;
-      control.ParentTab = parrentTab;
+    private void MakeLinking(IRegUIControl control, GroupBox parent, TabItem parentTab) {
+      m_regUiControls.Add(control);
+      parent.Content = control;
+      parent.Header = control.Header;
+      control.ParentTab = parentTab;
     }
 
     private void MakeSaving(object sender, RoutedEventArgs e) {
@@ -86,7 +86,7 @@ namespace WebGateTool {
     /// throwing stops the save before anything reaches the registry.
     /// </summary>
     private void DoSaveForEach() {
-      m_regUiControlses.ForEach(x => x.SaveToRegistry());
+      m_regUiControls.ForEach(x => x.SaveToRegistry());
       m_data.SaveData();
     }
 
@@ -96,7 +96,7 @@ namespace WebGateTool {
     /// </summary>
     private void DoLoadForEach() {
       m_data.LoadData();
-      m_regUiControlses.ForEach(x => x.LoadFromRegistry());
+      m_regUiControls.ForEach(x => x.LoadFromRegistry());
       m_data.WasModified = false;
     }
 
